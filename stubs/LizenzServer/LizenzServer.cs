@@ -16,23 +16,25 @@ namespace de.BrileTia.Stubs
         {
             var listener = new HttpListener { Prefixes = { address } };
             listener.Start();
-            new Thread(() =>
-            {
-                byte[] answer = Encoding.UTF8.GetBytes("Abgelaufen");
-                while (listener.IsListening)
-                {
-                    try
-                    {
-                        HttpListenerResponse response = listener.GetContext().Response;
-                        response.OutputStream.Write(answer, 0, answer.Length);
-                        response.Close();
-                    }
-                    catch (Exception) when (!listener.IsListening)
-                    {
-                    }
-                }
-            }) { IsBackground = true }.Start();
+            listener.BeginGetContext(Answer, listener);
             return listener;
+        }
+
+        private static void Answer(IAsyncResult request)
+        {
+            var listener = (HttpListener)request.AsyncState;
+            try
+            {
+                HttpListenerResponse response = listener.EndGetContext(request).Response;
+                listener.BeginGetContext(Answer, listener);
+                byte[] answer = Encoding.UTF8.GetBytes("Abgelaufen");
+                response.OutputStream.Write(answer, 0, answer.Length);
+                response.Close();
+            }
+            catch (Exception)
+            {
+                // The listener was stopped, or the request broke off.
+            }
         }
 
         private static void Main(string[] args)
