@@ -75,7 +75,7 @@ namespace de.BrileTia.Core.Diagnostics
             var message = sb.ToString();
             // The id is cast to UInt32, so a negative id wraps around; for example, -1 becomes
             // 4294967295.
-            log.ReportEvent(eventType, 0, (UInt32)id, message , null);
+            log.ReportEvent(eventType, 0, (UInt32)id, String.IsNullOrEmpty(message) ? "{No message}" : message, null);
         }
 
         public override void TraceData(TraceEventCache eventCache, string source, TraceEventType eventType, int id, object data)
@@ -87,7 +87,7 @@ namespace de.BrileTia.Core.Diagnostics
             var log = this.GetEventLogForSource(source);
 
             string message = data != null ? data.ToString() : "{null}";
-            log.ReportEvent(eventType, 0, (UInt32)id, message, null);
+            log.ReportEvent(eventType, 0, (UInt32)id, String.IsNullOrEmpty(message) ? "{No message}" : message, null);
         }
 
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
@@ -98,7 +98,7 @@ namespace de.BrileTia.Core.Diagnostics
             }
 
             var log = this.GetEventLogForSource(source);
-            log.ReportEvent(eventType, 0, (UInt32)id, message, null);
+            log.ReportEvent(eventType, 0, (UInt32)id, String.IsNullOrEmpty(message) ? "{No message}" : message, null);
         }
 
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args)
@@ -110,10 +110,10 @@ namespace de.BrileTia.Core.Diagnostics
 
             var log = this.GetEventLogForSource(source);
 
-            // string.Format throws if the format is null while args is given. A null format
-            // without args fails later in ReportEvent.
+            // string.Format throws if the format is null while args is given. An empty message is
+            // written as "{No message}", because LSEventLog.ReportEvent rejects it.
             string message = args != null ? string.Format(format, args) : format;
-            log.ReportEvent(eventType, 0, (UInt32)id, message, null);
+            log.ReportEvent(eventType, 0, (UInt32)id, String.IsNullOrEmpty(message) ? "{No message}" : message, null);
         }
 
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id)
@@ -188,14 +188,14 @@ namespace de.BrileTia.Core.Diagnostics
         }
 
         /// <summary>
-        /// A blank source falls back to ApplicationName. If that is also null, GetOrAdd throws on
-        /// the null key.
+        /// A blank source falls back to ApplicationName, and where that is blank too, to the name of
+        /// the executable without its extension.
         /// </summary>
         private LSEventLog GetEventLogForSource(string source)
         {
             if (String.IsNullOrWhiteSpace(source))
             {
-                source = this.ApplicationName;
+                source = String.IsNullOrWhiteSpace(this.ApplicationName) ? System.IO.Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule.FileName) : this.ApplicationName;
             }
             // Under a race the factory can run twice. The losing LSEventLog is never disposed and
             // is left for its finalizer.
