@@ -12,13 +12,20 @@ namespace de.BrileTia.Core.Diagnostics
     public sealed class LSEventLogTraceListener: TraceListener
     {
         /// <summary>
-        /// The key is the source name, or ApplicationName when the source is blank.
+        /// The key is the source name, or the default source when the source is blank.
         /// </summary>
         private ConcurrentDictionary<string, LSEventLog> logs = new ConcurrentDictionary<string, LSEventLog>();
+
+        /// <summary>
+        /// The source for a blank source name: ApplicationName, or where that is blank too, the name
+        /// of the executable without its extension.
+        /// </summary>
+        private readonly string defaultSource;
 
         public LSEventLogTraceListener(string applicationName=null, bool registerAsGenericApplication=true, uint maxSize=1024*1024)
         {
             this.ApplicationName = applicationName;
+            this.defaultSource = String.IsNullOrWhiteSpace(applicationName) ? System.IO.Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule.FileName) : applicationName;
             this.RegisterAsGenericApplication = registerAsGenericApplication;
             this.MaxSize = maxSize;
         }
@@ -188,14 +195,13 @@ namespace de.BrileTia.Core.Diagnostics
         }
 
         /// <summary>
-        /// A blank source falls back to ApplicationName, and where that is blank too, to the name of
-        /// the executable without its extension.
+        /// A blank source falls back to the default source.
         /// </summary>
         private LSEventLog GetEventLogForSource(string source)
         {
             if (String.IsNullOrWhiteSpace(source))
             {
-                source = String.IsNullOrWhiteSpace(this.ApplicationName) ? System.IO.Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule.FileName) : this.ApplicationName;
+                source = this.defaultSource;
             }
             // Under a race the factory can run twice. The losing LSEventLog is never disposed and
             // is left for its finalizer.
