@@ -68,7 +68,7 @@ namespace de.BrileTia.Core
     /// </summary>
     public sealed class StringResourceLoader
     {
-        private readonly ResourceManager resources = new ResourceManager("de.BrileTia.Registrierung.Metro.src.Strings", typeof(StringResourceLoader).Assembly);
+        private readonly ResourceManager resources = new ResourceManager("de.BrileTia.Registrierung.Metro.Strings", typeof(StringResourceLoader).Assembly);
 
         public static StringResourceLoader Instance { get; } = new StringResourceLoader();
 
