@@ -257,13 +257,13 @@ namespace de.BrileTia.Registrierung.Metro
                         TraceHelper.TraceInformation("Cretated RegistrierungLaden Window");
                         // Default result used if the window closes before the thread has stored
                         // its result.
-                        StatusResponse isOk = StatusResponse.FromStatus(Status.Gueltig);
+                        StatusResponse ergebnis = StatusResponse.FromStatus(Status.Gueltig);
                         var checkRegistrierungThread = new System.Threading.Thread(() =>
                         {
                             TraceHelper.Enter("RegistrierungPruefenMitLadebalken_Task_Thread");
                             try
                             {
-                                isOk = RegistrierungPruefen(form);
+                                ergebnis = RegistrierungPruefen(form);
                                 // Closing goes through the window's dispatcher because this runs
                                 // on the worker thread.
                                 rlw.Dispatcher.Invoke(() => rlw.Close());
@@ -304,12 +304,12 @@ namespace de.BrileTia.Registrierung.Metro
 
                         // The window closed without a result while the default status is still in
                         // place, so the check is taken as unfinished and its thread is stopped.
-                        if (dr == false && isOk.Status == Status.Gueltig)
+                        if (dr == false && ergebnis.Status == Status.Gueltig)
                         {
                             checkRegistrierungThread.Abort();
                         }
                         TraceHelper.TraceInformation("Finished!");
-                        return isOk;
+                        return ergebnis;
                     }
                     catch (Exception exc)
                     {
@@ -409,7 +409,7 @@ namespace de.BrileTia.Registrierung.Metro
                 {
                     // Pressing R (with the parameters 5 and true) sets res, which the callers
                     // treat as a request to reset.
-                    KeyAction showSavedSamples = new SingleKeyAction(Key.R, 5, true, a => res = true);
+                    KeyAction resetKeyAction = new SingleKeyAction(Key.R, 5, true, a => res = true);
                     StringBuilder sb = new StringBuilder();
                     sb.AppendLine(message);
                     sb.AppendLine();
@@ -432,7 +432,7 @@ namespace de.BrileTia.Registrierung.Metro
                     sb.Append("; Systemkey: ");
                     sb.Append(form.Systemschluessel);
 
-                    return MetroMessageBox.Show(sb.ToString(), StringResourceLoader.Instance.FindString("registration"), MessageBoxButton.OK, icon, extraKeyActions: showSavedSamples.ToOneElementList());
+                    return MetroMessageBox.Show(sb.ToString(), StringResourceLoader.Instance.FindString("registration"), MessageBoxButton.OK, icon, extraKeyActions: resetKeyAction.ToOneElementList());
                 });
 
                 return res;
