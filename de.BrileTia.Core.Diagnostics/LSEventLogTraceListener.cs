@@ -82,7 +82,7 @@ namespace de.BrileTia.Core.Diagnostics
             var message = sb.ToString();
             // The id is cast to UInt32, so a negative id wraps around; for example, -1 becomes
             // 4294967295.
-            log.ReportEvent(eventType, 0, (UInt32)id, String.IsNullOrEmpty(message) ? "{No message}" : message, null);
+            log.ReportEvent(eventType, 0, (UInt32)id, OrNoMessage(message), null);
         }
 
         public override void TraceData(TraceEventCache eventCache, string source, TraceEventType eventType, int id, object data)
@@ -94,7 +94,7 @@ namespace de.BrileTia.Core.Diagnostics
             var log = this.GetEventLogForSource(source);
 
             string message = data != null ? data.ToString() : "{null}";
-            log.ReportEvent(eventType, 0, (UInt32)id, String.IsNullOrEmpty(message) ? "{No message}" : message, null);
+            log.ReportEvent(eventType, 0, (UInt32)id, OrNoMessage(message), null);
         }
 
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
@@ -105,7 +105,7 @@ namespace de.BrileTia.Core.Diagnostics
             }
 
             var log = this.GetEventLogForSource(source);
-            log.ReportEvent(eventType, 0, (UInt32)id, String.IsNullOrEmpty(message) ? "{No message}" : message, null);
+            log.ReportEvent(eventType, 0, (UInt32)id, OrNoMessage(message), null);
         }
 
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args)
@@ -117,10 +117,9 @@ namespace de.BrileTia.Core.Diagnostics
 
             var log = this.GetEventLogForSource(source);
 
-            // string.Format throws if the format is null while args is given. An empty message is
-            // written as "{No message}", because LSEventLog.ReportEvent rejects it.
+            // string.Format throws if the format is null while args is given.
             string message = args != null ? string.Format(format, args) : format;
-            log.ReportEvent(eventType, 0, (UInt32)id, String.IsNullOrEmpty(message) ? "{No message}" : message, null);
+            log.ReportEvent(eventType, 0, (UInt32)id, OrNoMessage(message), null);
         }
 
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id)
@@ -206,6 +205,14 @@ namespace de.BrileTia.Core.Diagnostics
             // Under a race the factory can run twice. The losing LSEventLog is never disposed and
             // is left for its finalizer.
             return logs.GetOrAdd(source, (src) => new LSEventLog(src, this.ApplicationName, this.RegisterAsGenericApplication, this.MaxSize));
+        }
+
+        /// <summary>
+        /// An empty message is written as "{No message}", because LSEventLog.ReportEvent rejects it.
+        /// </summary>
+        private static string OrNoMessage(string message)
+        {
+            return String.IsNullOrEmpty(message) ? "{No message}" : message;
         }
 
         /// <summary>
